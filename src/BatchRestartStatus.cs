@@ -23,7 +23,7 @@ namespace QuavoVel
             dataSource = args[1].Trim();
             workflowName = args[2].Trim();
             string workingDirectory = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString();
-            configurationPath = workingDirectory + "\\EPBatchFacility.xml";
+            configurationPath = Path.Combine(workingDirectory, "EPBatchFacility.xml");
         }
 
         static int Main(string[] args)
