@@ -51,23 +51,23 @@ namespace QuavoVel
 
             // workflowName is static so it can still be printed here when construction fails or
             // arguments are missing; it stays empty in the latter case.
-            string tempString = "[" + workflowName + "]";
+            string bracketedName = "[" + workflowName + "]";
             switch (returnValue)
             {
                 case (int)ReturnCode.ARGUMENT_MISSING:
                     Console.WriteLine("Usage: [user] [data source] [workflow name]");
                     break;
                 case (int)ReturnCode.NO_RESTART_PENDING:
-                    Console.WriteLine("Restart not pending for Workflow " + tempString);
+                    Console.WriteLine("Restart not pending for Workflow " + bracketedName);
                     break;
                 case (int)ReturnCode.RESTART_PENDING:
-                    Console.WriteLine("Restart pending for Workflow " + tempString);
+                    Console.WriteLine("Restart pending for Workflow " + bracketedName);
                     break;
                 case (int)ReturnCode.PROCESS_RUNNING:
-                    Console.WriteLine("Workflow is currently running " + tempString);
+                    Console.WriteLine("Workflow is currently running " + bracketedName);
                     break;
                 default:
-                    Console.WriteLine("Cannot determine if restart is pending " + tempString);
+                    Console.WriteLine("Cannot determine if restart is pending " + bracketedName);
                     break;
             }
 
@@ -119,8 +119,8 @@ namespace QuavoVel
                             // A recorded, non-empty current_task_name with no live process means
                             // an unfinished task, so a restart is pending; a DBNull value also
                             // yields an empty string and counts as none.
-                            Object tempObject = dr["current_task_name"];
-                            if ((tempObject != null) && (tempObject.ToString() != string.Empty))
+                            Object currentTaskName = dr["current_task_name"];
+                            if ((currentTaskName != null) && (currentTaskName.ToString() != string.Empty))
                             {
                                 returnValue = (int)ReturnCode.RESTART_PENDING;
                             }
