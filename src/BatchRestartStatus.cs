@@ -111,7 +111,7 @@ namespace QuavoVel
                             // running; any failure here (null or non-numeric id, no such process)
                             // falls through to the task check below.
                             int pid = Convert.ToInt32(dr["proc_id"]);
-                            System.Diagnostics.Process p = System.Diagnostics.Process.GetProcessById(pid);
+                            System.Diagnostics.Process.GetProcessById(pid);
                             returnValue = (int)ReturnCode.PROCESS_RUNNING;
                         }
                         catch
